@@ -9,7 +9,7 @@ using QuaviZo.sources;
 
 namespace everyWhereDatabase
 {
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
         /// <summary>
         /// Returns null when ok is not 1, when the VersionId is unknown, and on any error, which is

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Data;
 using System.Data.SqlClient;
 
-using Chilkat;
 
 using System.Data.Common;
 

@@ -1,4 +1,3 @@
-using Chilkat;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Buffers.Text;
@@ -6,9 +5,7 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Xml.XPath;
-using QuaviZo;
 using QuaviZo.sources;
-using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace everyWhereDatabase
 {

@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.SqlClient;
 using QuaviZo.sources;
 using System.Xml.Serialization;
-using static QuaviZo.sources.Internetsity;
 #if _WINDOWS
 using System.Windows.Forms;
 #endif

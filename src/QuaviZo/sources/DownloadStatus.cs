@@ -1,7 +1,6 @@
 using QuaviZo.Helper;
 using System.Drawing.Imaging;
 using MediaInfoLib;
-using QuaviZo.Models.response;
 using QuaviZo.sources;
 
 namespace QuaviZo.sources
