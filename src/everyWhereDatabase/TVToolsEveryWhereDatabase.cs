@@ -640,7 +640,7 @@ namespace everyWhereDatabase
 
         public void AjouteDebugSQL(string mess)
         {
-       
+            AjouteDebug(mess);
         }
 
         public bool chargeOptionsSQL(ref string errorT)

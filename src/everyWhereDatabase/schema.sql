@@ -1,0 +1,111 @@
+-- Tables that TVToolsEveryWhereDatabase reads but never creates, for an empty database (SQL Server,
+-- or SQLite through stubs/SqlClient). databaseVersion stays empty: the constructor then creates the
+-- other tables. chargeOptions needs the one mainOptions row, or ok stays 0.
+CREATE TABLE databaseVersion (
+    id INTEGER IDENTITY(1,1) PRIMARY KEY,
+    [version] INT
+);
+CREATE TABLE mainOptions (
+    company_ID INT,
+    tvtoolsLocalDir NVARCHAR(50),
+    bufSX1 NVARCHAR(255),
+    bufSX2 NVARCHAR(255),
+    bufSX3 NVARCHAR(255),
+    bufSX4 NVARCHAR(255),
+    bufSX5 NVARCHAR(255),
+    bufSX6 NVARCHAR(255),
+    bufSX7 NVARCHAR(255),
+    bufSX8 NVARCHAR(255),
+    bufSX9 NVARCHAR(255),
+    bufSX10 NVARCHAR(255),
+    bufSX11 NVARCHAR(255),
+    bufSX12 NVARCHAR(255),
+    bufSX13 NVARCHAR(255),
+    bufSX14 NVARCHAR(255),
+    bufSX15 NVARCHAR(255),
+    bufSX16 NVARCHAR(255),
+    bufSX17 NVARCHAR(255),
+    bufSX18 NVARCHAR(255),
+    bufSX19 NVARCHAR(255),
+    bufSX20 NVARCHAR(255),
+    bufSX21 NVARCHAR(255),
+    bufSX22 NVARCHAR(255),
+    bufSX23 NVARCHAR(255),
+    bufSX24 NVARCHAR(255),
+    bufSX25 NVARCHAR(255),
+    bufSX26 NVARCHAR(255),
+    bufSX27 NVARCHAR(255),
+    bufSX28 NVARCHAR(255),
+    bufSX29 NVARCHAR(255),
+    bufSX30 NVARCHAR(255),
+    bufVX1 INT,
+    bufVX2 INT,
+    bufVX3 INT,
+    bufVX4 INT,
+    bufVX5 INT,
+    bufVX6 INT,
+    bufVX7 INT,
+    bufVX8 INT,
+    bufVX9 INT,
+    bufVX10 INT,
+    bufVX11 INT,
+    bufVX12 INT,
+    bufVX13 INT,
+    bufVX14 INT,
+    bufVX15 INT,
+    bufVX16 INT,
+    bufVX17 INT,
+    bufVX18 INT,
+    bufVX19 INT,
+    bufVX20 INT,
+    bufVX21 INT,
+    bufVX22 INT,
+    bufVX23 INT,
+    bufVX24 INT,
+    bufVX25 INT,
+    bufVX26 INT,
+    bufVX27 INT,
+    bufVX28 INT,
+    bufVX29 INT,
+    bufVX30 INT
+);
+INSERT INTO mainOptions (company_ID) VALUES (0);
+CREATE TABLE Companies (
+    companyID INTEGER IDENTITY(1,1) PRIMARY KEY,
+    Name NVARCHAR(50),
+    password NVARCHAR(50),
+    master_companyID INT DEFAULT 0,
+    [key] NVARCHAR(4000),
+    passwordforRegister NVARCHAR(255)
+);
+CREATE TABLE Computers (
+    counterID INTEGER IDENTITY(1,1) PRIMARY KEY,
+    PCName NVARCHAR(255),
+    machineCode NVARCHAR(255),
+    type INT,
+    company_ID INT,
+    Description NVARCHAR(255),
+    MaintenanceType INT,
+    MaintenanceLogin NVARCHAR(255),
+    MaintenancePassword NVARCHAR(255),
+    MaintenanceName NVARCHAR(255),
+    S1 NVARCHAR(4000),
+    S2 NVARCHAR(4000),
+    S3 NVARCHAR(4000),
+    S4 NVARCHAR(4000),
+    S5 NVARCHAR(4000),
+    S6 NVARCHAR(4000),
+    Level INT
+);
+CREATE TABLE DeviceRegistrationCodes (
+    id INTEGER IDENTITY(1,1) PRIMARY KEY,
+    ExpiresAt DATETIME
+);
+CREATE TABLE MediaItems (
+    compteur INTEGER IDENTITY(1,1) PRIMARY KEY,
+    type INT NOT NULL,
+    level INT NOT NULL,
+    name NVARCHAR(255),
+    title NVARCHAR(255),
+    dirType INT
+);
