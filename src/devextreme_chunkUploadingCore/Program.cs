@@ -19,7 +19,7 @@ namespace devextreme_chunkUploadingCore
             // and the second call steps up to the parent folder.
             webroot = Path.GetDirectoryName (webroot);
             webroot = Path.GetDirectoryName (webroot);
-            webroot += "\\config.xml";
+            webroot = Path.Combine (webroot, "config.xml");
             QuaviZo.sources.configuration scheduler = new QuaviZo.sources.configuration ();
             Configuration = scheduler.load (webroot);
             if (scheduler.error != "")

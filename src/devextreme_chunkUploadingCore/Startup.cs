@@ -36,7 +36,7 @@ namespace devextreme_chunkUploadingCore {
             string pfxName = Program.Configuration.pfxName;
             // The certificate file is expected directly in applicationDir, and secretKey is its
             // password.
-            string pfxPath = Program.Configuration.applicationDir + "\\" + pfxName;
+            string pfxPath = System.IO.Path.Combine(Program.Configuration.applicationDir, pfxName);
             X509KeyStorageFlags flags =  X509KeyStorageFlags.Exportable;
             var cert = new X509Certificate2(pfxPath , secretKey, flags );
             // Only the certificate's public RSA key is used. It verifies token signatures, so a

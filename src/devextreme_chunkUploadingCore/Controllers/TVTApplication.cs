@@ -119,8 +119,8 @@ namespace devextreme_chunkUploadingCore.Controllers
             {
             }
             // The options file sits under TVToolsPath in prive; with an empty TVToolsPath the path
-            // becomes rooted at the current drive.
-            string _filename1 = TVToolsPath + @"\prive\QuaviZoOptions.xml";
+            // is relative to the current folder.
+            string _filename1 = Path.Combine(TVToolsPath, "prive", "QuaviZoOptions.xml");
             AjouteDebug(0,"Init " + _filename1);
 
             try
@@ -396,7 +396,7 @@ namespace devextreme_chunkUploadingCore.Controllers
         {
             try
             {
-                string _filename1 = TVToolsPath + @"\nv\doNotUpdateMasterDb.txt";
+                string _filename1 = Path.Combine(TVToolsPath, "nv", "doNotUpdateMasterDb.txt");
                 AjouteDebug(0, "loadDoNotUpdateMasterDb");
                 if (System.IO.File.Exists(_filename1))
                 {
@@ -447,7 +447,7 @@ namespace devextreme_chunkUploadingCore.Controllers
                 // tsl is cleared before reading, so a missing or broken file leaves no licences.
                 // tslDate records the file time so the caller can spot changes.
                 tsl = new List<QuaviZo.sources.TVTServiceLicence>();
-                string _filename1 = TVToolsPath + @"\prive\dotnet\QuaviZoScanner\licences.xml";
+                string _filename1 = Path.Combine(TVToolsPath, "prive", "dotnet", "QuaviZoScanner", "licences.xml");
                 if (System.IO.File.Exists(_filename1))
                 {
                     int nbl = 0;
