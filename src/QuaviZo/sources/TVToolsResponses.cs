@@ -59,16 +59,11 @@ namespace QuaviZo.sources
         public string param1, param2, param3, param4;
     }
 
-    public class TVToolsResponseMediasInfoEVW
+    /// <summary>
+    /// MediasInfo has the layout of MediasI.
+    /// </summary>
+    public class TVToolsResponseMediasInfoEVW : TVToolsResponseMediasIEVW
     {
-        public int compteur;
-        public int idTVT;
-        public string Title;
-        public string filename;
-        public DateTime? startD;
-        public DateTime? endD;
-        public int maxCount;
-        public string param1, param2, param3, param4;
     }
 
     public class TVToolsResponseSubMediasIEVW
