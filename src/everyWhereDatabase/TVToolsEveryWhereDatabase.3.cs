@@ -25,7 +25,7 @@ namespace everyWhereDatabase
         /// the company, or inserts it when the licence limit allows. Returns the counterID as a
         /// string, which is "0" when nothing was found or inserted. mustSetIP becomes true when a
         /// reported value differs from the stored one. scheduleLevel is replaced by a non-empty
-        /// stored S1.
+        /// stored S1; an empty stored S1 is set to scheduleLevel.
         /// </summary>
         public string findDeviceSQL(int type, string name, string machineCode, string mac, string ipLocal, string freeSpace, ref string scheduleLevel, int myCompanyID, string ipC, ref bool mustSetIP, ref int level, string vars0, string vars1, string vars2, ref string errorT)
         {
@@ -267,7 +267,7 @@ namespace everyWhereDatabase
                                 String myRequest2 = "UPDATE Computers SET [S1]=@S1";
                                 myRequest2 += " WHERE (([counterID])=" + findIDV + ");";
                                 com = new SqlCommand(myRequest2);
-                                com.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = deviceSchedules;
+                                com.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = scheduleLevel;
                                 com.Connection = myConnection;
                                 com.ExecuteNonQuery();
                                 com.Dispose();
@@ -455,7 +455,7 @@ namespace everyWhereDatabase
                                         String myRequest2 = "UPDATE Computers SET [S1]=@S1";
                                         myRequest2 += " WHERE (([counterID])=" + findIDV + ");";
                                         com = new SqlCommand(myRequest2);
-                                        com.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = deviceSchedules;
+                                        com.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = scheduleLevel;
                                         com.Connection = myConnection;
                                         com.ExecuteNonQuery();
                                         com.Dispose();
