@@ -67,6 +67,9 @@ namespace System.Data.SqlClient
 
         internal static string ToSqlite(string sql)
         {
+            // SqlClient refuses an empty command text; SQLite would run it as a no-op.
+            if (string.IsNullOrEmpty(sql))
+                throw new InvalidOperationException("CommandText property has not been initialized.");
             // IF NOT EXISTS (SELECT * FROM sys.objects|sys.indexes ...) [BEGIN] CREATE ... [END]
             Match m = Regex.Match(sql, @"^\s*IF\s+NOT\s+EXISTS\s*\(\s*SELECT\s+\*\s+FROM\s+sys\.(objects|indexes)\b[^()]*(\([^()]*\)[^()]*)*\)", I);
             if (m.Success)
