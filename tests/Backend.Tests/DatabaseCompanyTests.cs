@@ -6,18 +6,6 @@ namespace Backend.Tests
 {
     public class DatabaseCompanyTests
     {
-        private static object Scalar(TVToolsEveryWhereDatabase db, string sql, params (string, object)[] values)
-        {
-            using (var conn = new SqlConnection(db.myConnectionString))
-            {
-                conn.Open();
-                var cmd = new SqlCommand(sql, conn);
-                foreach (var (name, value) in values)
-                    cmd.Parameters.AddWithValue(name, value);
-                return cmd.ExecuteScalar();
-            }
-        }
-
         [Fact]
         public void CompanyOptionsRoundTrip()
         {
@@ -63,10 +51,10 @@ namespace Backend.Tests
             Assert.Equal("", db.sendCommandDatabase("1!0!Acme!secret", ref errorT));
             Assert.Equal("not ok", db.changeCompany(1, "A", "p", ref errorT));
             Assert.Equal("error", db.getCompaniesListEVW(1, ref errorT).error);
-            Assert.Equal(0, (int)Scalar(db, "SELECT COUNT(*) FROM Companies"));
+            Assert.Equal(0, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM Companies"));
 
             // a company's options row, once loaded, opens the jobs
-            Scalar(db, "INSERT INTO mainOptions (company_ID, bufVX1) VALUES (@id, 5)", ("@id", 3));
+            TestDb.Scalar(db, "INSERT INTO mainOptions (company_ID, bufVX1) VALUES (@p0, 5)", 3);
             Assert.Equal(5, db.chargeOptions(3, ref errorT).bufVX[0]);
             Assert.Equal(1, db.ok);
             Assert.Equal("ok:1", db.sendCommandDatabase("1!0!Acme!secret", ref errorT));
@@ -96,14 +84,14 @@ namespace Backend.Tests
             Assert.Equal("2", db.Connect("pw2", "Beta2", ref errorT));
             Assert.Equal("1", db.Connect("secret", "Acme", ref errorT));
 
-            Scalar(db, "UPDATE Companies SET passwordforRegister = @p WHERE companyID = 1", ("@p", "reg1"));
+            TestDb.Scalar(db, "UPDATE Companies SET passwordforRegister = @p0 WHERE companyID = 1", "reg1");
             Assert.Equal("reg1", db.findCompanyRegisterPassword(1, ref errorT));
             Assert.Equal("0", db.findCompanyRegisterPassword(99, ref errorT));
 
             // forceCompany rewrites every row
             Assert.True(db.forceCompany("One", "pwx", "KEY", ref errorT));
             Assert.Equal("", errorT);
-            Assert.Equal(2, (int)Scalar(db, "SELECT COUNT(*) FROM Companies WHERE Name = 'One' AND password = 'pwx' AND [key] = 'KEY'"));
+            Assert.Equal(2, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM Companies WHERE Name = 'One' AND password = 'pwx' AND [key] = 'KEY'"));
         }
 
         [Fact]

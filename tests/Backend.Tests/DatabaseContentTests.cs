@@ -10,15 +10,6 @@ namespace Backend.Tests
 {
     public class DatabaseContentTests
     {
-        static long Count(TVToolsEveryWhereDatabase db, string sql)
-        {
-            using (var conn = new SqlConnection(db.myConnectionString))
-            {
-                conn.Open();
-                return Convert.ToInt64(new SqlCommand(sql, conn).ExecuteScalar());
-            }
-        }
-
         [Fact]
         public void CustomersInsertListByStatusAndSave()
         {
@@ -63,7 +54,7 @@ namespace Backend.Tests
             Assert.Equal(0, db.insertStatsDiffsSQL(1, 1, 0, DateTime.Now, ref errorT));
             Assert.Null(db.chercheBesatLogs(0, 0, ref errorT));
             Assert.Null(errorT);
-            Assert.Equal(0, Count(db, "SELECT COUNT(*) FROM Customers") + Count(db, "SELECT COUNT(*) FROM statsDiffs"));
+            Assert.Equal(0, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM Customers") + (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM statsDiffs"));
         }
 
         [Fact]
@@ -126,7 +117,7 @@ namespace Backend.Tests
             errorT = null;
 
             Assert.True(db.deleteStatsDiffsSQL(ref errorT));
-            Assert.Equal(1, Count(db, "SELECT COUNT(*) FROM statsDiffs"));
+            Assert.Equal(1, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM statsDiffs"));
             db.insertStatsDiffsSQL(1, 6, 0, DateTime.Now.AddDays(-1), ref errorT);
             Assert.True(db.menageStatsDiffsSQL(ref errorT));
             Assert.Equal(new[] { 0 }, db.getStatsDiffsSQL(6, 1, 1, DateTime.Now.AddDays(-2), DateTime.Now, ref errorT).Select(d => d.mdbType));
@@ -236,7 +227,7 @@ namespace Backend.Tests
                 cmd.ExecuteNonQuery();
             }
             db.CleanupExpiredRegistrationCodes();
-            Assert.Equal(1, Count(db, "SELECT COUNT(*) FROM DeviceRegistrationCodes"));
+            Assert.Equal(1, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM DeviceRegistrationCodes"));
         }
 
         [Fact]
@@ -248,7 +239,7 @@ namespace Backend.Tests
             db.metBesatInfos(0, 10, 5, 1, 6, ref errorT);
             db.metBesatInfos(0, 10, 9, 0, 0, ref errorT);
             db.metBesatInfos(0, 11, 7, 0, 0, ref errorT);
-            Assert.Equal(3, Count(db, "SELECT COUNT(*) FROM Besat"));
+            Assert.Equal(3, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM Besat"));
             int p = -1, n = -1;
             Assert.True(db.chercheBesatInfos(0, 10, ref p, 1, ref n, ref errorT));
             Assert.Equal((5, 6), (p, n));

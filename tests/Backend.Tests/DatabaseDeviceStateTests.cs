@@ -19,18 +19,6 @@ namespace Backend.Tests
             return s;
         }
 
-        private static object Scalar(TVToolsEveryWhereDatabase db, string sql, params object[] values)
-        {
-            using (var conn = new SqlConnection(db.myConnectionString))
-            {
-                conn.Open();
-                var cmd = new SqlCommand(sql, conn);
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                return cmd.ExecuteScalar();
-            }
-        }
-
         [Fact]
         public void UpdateDeviceStateInsertsThenUpdatesOneRowAndReadsItBack()
         {
@@ -51,7 +39,7 @@ namespace Backend.Tests
             full.Extra.RoomId = 9;
             db.UpdateDeviceStateSQL(full, 1);   // other modes keep the caller's StartTime
 
-            Assert.Equal(1, Scalar(db, "SELECT COUNT(*) FROM DeviceStates"));
+            Assert.Equal(1, TestDb.Scalar(db, "SELECT COUNT(*) FROM DeviceStates"));
             PlayerPCState one = db.GetOneDeviceStateSQL(7);
             Assert.InRange(one.delay, 89, 95);
             Assert.Equal(("stopped", "", ""), (one.state, one.stateE, one.stateD));
@@ -91,7 +79,7 @@ namespace Backend.Tests
             db.UpdateDeviceStateSQL(Device(1, 1, 1, 2), 0);
             db.UpdateDeviceStateSQL(Device(2, 3, 1, 2), 0);
             db.UpdateDeviceStateSQL(Device(3, 3, 2, 5), 0);
-            Scalar(db, "INSERT INTO DeviceStates (DeviceId, LastUpdateTime, CompanyId) VALUES (4, @p0, 5)", DateTime.UtcNow);
+            TestDb.Scalar(db, "INSERT INTO DeviceStates (DeviceId, LastUpdateTime, CompanyId) VALUES (4, @p0, 5)", DateTime.UtcNow);
 
             Assert.Equal(2, db.CountDevicesByScheduleLevelSQL(2));
             Assert.Equal(2, db.CountDevicesOfTypeSQL(3));
@@ -105,10 +93,10 @@ namespace Backend.Tests
             db.UpdateAllDevicesNotificationStatusSQL(7);
             foreach (var d in db.GetAllDeviceStateFullSQL())
                 Assert.Equal(d.DeviceId == 4 ? 0 : 7, d.Extra.NotificationStatus);
-            Assert.Equal(1, Scalar(db, "SELECT COUNT(*) FROM DeviceStates WHERE StateData IS NULL"));
+            Assert.Equal(1, TestDb.Scalar(db, "SELECT COUNT(*) FROM DeviceStates WHERE StateData IS NULL"));
 
             // A scheduleLevel that is no int fails the whole statement: nothing counted, nothing updated.
-            Scalar(db, "UPDATE DeviceStates SET StateData = '<ExtraDeviceState><scheduleLevel>x</scheduleLevel></ExtraDeviceState>' WHERE DeviceId = 1");
+            TestDb.Scalar(db, "UPDATE DeviceStates SET StateData = '<ExtraDeviceState><scheduleLevel>x</scheduleLevel></ExtraDeviceState>' WHERE DeviceId = 1");
             Assert.Equal(0, db.CountDevicesByScheduleLevelSQL(2));
             db.UpdateNotificationStatusForLevelSQL(2);
             Assert.Equal(7, db.GetOneDeviceStateFullSQL(2).Extra.NotificationStatus);
@@ -166,7 +154,7 @@ namespace Backend.Tests
             ppc.Extra.DeviceStates = new System.Collections.Generic.List<string> { "ok", "ko" };
             db.InsertOrUpdatePPCCommand(ppc);
 
-            Assert.Equal(1, Scalar(db, "SELECT COUNT(*) FROM PPCCommands"));
+            Assert.Equal(1, TestDb.Scalar(db, "SELECT COUNT(*) FROM PPCCommands"));
             PPCCommand got = db.GetPPCCommand(4);
             Assert.Equal((4, 1), (got.PPCID, got.EndFlag));
             Assert.Equal(new[] { 7, 8 }, got.Extra.DeviceIds);
@@ -201,14 +189,14 @@ namespace Backend.Tests
             db.InsertOrUpdatePPCCommand(new PPCCommand { PPCID = 1 });
             foreach (int days in new[] { -1, 1 })
                 db.StoreRefreshToken(new RefreshToken { Token = "t" + days, Username = "u", JwtId = "j", ExpiresAt = DateTime.UtcNow.AddDays(days) });
-            Scalar(db, "INSERT INTO DeviceRegistrationCodes (ExpiresAt) VALUES (@p0), (@p1)", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1));
+            TestDb.Scalar(db, "INSERT INTO DeviceRegistrationCodes (ExpiresAt) VALUES (@p0), (@p1)", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1));
 
             db.cleanDatabaseSQL();
             Assert.Empty(db.GetAllDeviceStatesSQL());
             Assert.NotNull(db.GetMasterDBVersion(1));
             Assert.NotNull(db.GetPPCCommand(1));
-            Assert.Equal("t1", Scalar(db, "SELECT GROUP_CONCAT(token) FROM RefreshTokens"));
-            Assert.Equal(1, Scalar(db, "SELECT COUNT(*) FROM DeviceRegistrationCodes"));
+            Assert.Equal("t1", TestDb.Scalar(db, "SELECT GROUP_CONCAT(token) FROM RefreshTokens"));
+            Assert.Equal(1, TestDb.Scalar(db, "SELECT COUNT(*) FROM DeviceRegistrationCodes"));
 
             db.UpdateDeviceStateSQL(Device(1, 2, 1, 0), 0);
             string errorT = null;
@@ -217,7 +205,7 @@ namespace Backend.Tests
             Assert.Empty(db.GetAllDeviceStatesSQL());
             Assert.Empty(db.GetMasterDBVersionAll());
             Assert.Null(db.GetPPCCommand(1));
-            Assert.Equal(1, Scalar(db, "SELECT COUNT(*) FROM RefreshTokens"));
+            Assert.Equal(1, TestDb.Scalar(db, "SELECT COUNT(*) FROM RefreshTokens"));
         }
 
         [Fact]

@@ -47,5 +47,18 @@ namespace Backend.Tests
                 throw new InvalidOperationException("database did not open: " + errorT);
             return db;
         }
+
+        /// <summary>Runs sql on db's database with values as @p0, @p1...; gives ExecuteScalar's result.</summary>
+        public static object Scalar(TVToolsEveryWhereDatabase db, string sql, params object[] values)
+        {
+            using (var conn = new SqlConnection(db.myConnectionString))
+            {
+                conn.Open();
+                var cmd = new SqlCommand(sql, conn);
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                return cmd.ExecuteScalar();
+            }
+        }
     }
 }
