@@ -583,11 +583,13 @@ namespace everyWhereDatabase
                     myCommand1.Connection = myConnection;
                     SqlDataReader MyReader1 = myCommand1.ExecuteReader();
                     // Column 0 is read as the row key compteur; an existing row with key 0 is not
-                    // updated, and errorT is set instead.
+                    // updated, and errorT is set instead. The reader is closed before the UPDATE or
+                    // INSERT runs on the same connection.
                     if (MyReader1.Read()) {
                         int oldC = 0;
                         if (!(MyReader1.IsDBNull(0)))
                             oldC = MyReader1.GetInt32(0);
+                        MyReader1.Close();
                         if (oldC != 0) {
                             sql1 = "UPDATE Besat SET Besat.[nbreP]='" + nbreP.ToString() + "', Besat.[nbreR]='" + nbreR.ToString() + "' WHERE ((Besat.compteur)=" + oldC.ToString() + ");";
                             SqlCommand myCommand = new SqlCommand(sql1);
@@ -599,6 +601,7 @@ namespace everyWhereDatabase
                             errorT = "metBesatInfosCE: cannot find compteur!";
                     }
                     else {
+                        MyReader1.Close();
                         sql1 = "INSERT INTO Besat([idMEI],[idSEI],[nbreP],[nbreR]) VALUES (";
                         sql1 = sql1 + "'" + idME.ToString() + "',";
                         sql1 = sql1 + "'" + idSEI.ToString() + "',";
@@ -717,6 +720,7 @@ namespace everyWhereDatabase
                         if (found)
                             bRet.Add(v);
                     }
+                    MyReader1.Close();
                     // Second pass over rows stored with idSEI 0, which act as defaults for media
                     // that have no row of their own for the requested idSEI.
                     sql1 = "SELECT * FROM Besat WHERE ((Besat.idSEI)=0);";

@@ -39,14 +39,14 @@ namespace System.Data.SqlClient
 
         public override int ExecuteNonQuery()
         {
-            inner.CommandText = ToSqlite(CommandText);
+            inner.CommandText = Checked();
             return inner.ExecuteNonQuery();
         }
 
         // SQL Server gives Int32 for COUNT; SQLite gives Int64.
         public override object ExecuteScalar()
         {
-            inner.CommandText = ToSqlite(CommandText);
+            inner.CommandText = Checked();
             object value = inner.ExecuteScalar();
             return value is long l && l >= int.MinValue && l <= int.MaxValue ? (int)l : value;
         }
@@ -54,8 +54,8 @@ namespace System.Data.SqlClient
         public new SqlDataReader ExecuteReader() => ExecuteReader(CommandBehavior.Default);
         public new SqlDataReader ExecuteReader(CommandBehavior behavior)
         {
-            inner.CommandText = ToSqlite(CommandText);
-            return new SqlDataReader(inner.ExecuteReader(behavior));
+            inner.CommandText = Checked();
+            return connection.openReader = new SqlDataReader(inner.ExecuteReader(behavior));
         }
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => ExecuteReader(behavior);
 
@@ -63,6 +63,15 @@ namespace System.Data.SqlClient
         {
             if (disposing) inner.Dispose();
             base.Dispose(disposing);
+        }
+
+        // As on SQL Server without MultipleActiveResultSets, a connection runs no other command while
+        // one of its readers is open.
+        private string Checked()
+        {
+            if (connection?.openReader != null && !connection.openReader.IsClosed)
+                throw new InvalidOperationException("There is already an open DataReader associated with this Connection which must be closed first.");
+            return ToSqlite(CommandText);
         }
 
         internal static string ToSqlite(string sql)

@@ -18,6 +18,7 @@ namespace System.Data.SqlClient
     {
         internal readonly SqliteConnection inner = new SqliteConnection();
         private string connectionString;
+        internal SqlDataReader openReader;
 
         public SqlConnection(string connectionString)
         {
