@@ -32,10 +32,6 @@ public partial class TVToolsEveryWhereDatabase
                 if (curVersionDB < curVersion)
                 {
                     SQL = "UPDATE databaseVersion SET databaseVersion.[version]=" + curVersion.ToString() + ";";
-                    MyCommand = new SqlCommand(SQL);
-                    MyCommand.Connection = myConnection;
-                    MyCommand.ExecuteNonQuery();
-                    MyCommand.Dispose();
                     dbChanged = 1;
                 }
             }
@@ -45,10 +41,6 @@ public partial class TVToolsEveryWhereDatabase
                 myReader.Dispose();
                 SQL = "INSERT INTO databaseVersion([version]) VALUES (";
                 SQL = SQL + "'" + curVersion.ToString() + "');";
-                MyCommand = new SqlCommand(SQL);
-                MyCommand.Connection = myConnection;
-                MyCommand.ExecuteNonQuery();
-                MyCommand.Dispose();
                 dbChanged = 1;
             }
             if (dbChanged == 1)
@@ -198,6 +190,15 @@ public partial class TVToolsEveryWhereDatabase
                 MyCommand = new SqlCommand(indexSQL, myConnection);
                 MyCommand.ExecuteNonQuery();
                 MyCommand.Dispose();
+
+                // The version is written last, and only when every step above succeeded, so that
+                // a failed step runs again on the next opening.
+                if (errorT == null)
+                {
+                    MyCommand = new SqlCommand(SQL, myConnection);
+                    MyCommand.ExecuteNonQuery();
+                    MyCommand.Dispose();
+                }
             } // if (dbChanged==1)
         }
         catch (Exception erreur)
