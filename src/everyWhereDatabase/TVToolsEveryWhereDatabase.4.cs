@@ -910,7 +910,7 @@ if (myConnection != null)
         {
 
             int type = myIntParse(myReader["type"].ToString());
-            if (type != 1 && myReader["PCName"] != null && myReader["counterID"] != null)//sérial
+            if (type != 1 && myReader["PCName"] != DBNull.Value && myReader["counterID"] != DBNull.Value)//sérial
             {
                 strR = strR + "!" + myReader["PCName"].ToString();
                 strR = strR + "!" + myReader["counterID"].ToString();

@@ -786,9 +786,9 @@ namespace everyWhereDatabase
                     // computer.lastModified is ignored.
                     DateTime maintenant = DateTime.Now;
                     SqlCommand sqlCommand = new SqlCommand(sqlST);
-                    // mdbName is passed as given with a fixed size of 512. It gets no
-                    // null-to-empty mapping, unlike Title.
-                    sqlCommand.Parameters.Add("@mdbName", SqlDbType.NVarChar, 512).Value = computer.mdbName;
+                    // mdbName is passed with a fixed size of 512; like Title, null is stored as
+                    // an empty string.
+                    sqlCommand.Parameters.Add("@mdbName", SqlDbType.NVarChar, 512).Value = computer.mdbName ?? "";
                     sqlCommand.Parameters.Add("@lastModified", SqlDbType.DateTime).Value = maintenant;
                     if ((computer.Title == null) || (computer.Title == ""))
                     {

@@ -651,6 +651,14 @@ namespace everyWhereDatabase
             {
                 AjouteDebugSQL("CompareResults error=" + ex.Message);
             }
+            finally
+            {
+                if (SqlConnexion != null)
+                {
+                    if (((DbConnection)SqlConnexion).State == ConnectionState.Open) { ((DbConnection)SqlConnexion).Close(); }
+                    ((DbConnection)SqlConnexion).Dispose();
+                }
+            }
         }
 
         public void RunTestStoredProcedure()
@@ -679,6 +687,14 @@ namespace everyWhereDatabase
             catch (Exception ex)
             {
                 AjouteDebugSQL("RunTestStoredProcedure error=" + ex.Message);
+            }
+            finally
+            {
+                if (SqlConnexion != null)
+                {
+                    if (((DbConnection)SqlConnexion).State == ConnectionState.Open) { ((DbConnection)SqlConnexion).Close(); }
+                    ((DbConnection)SqlConnexion).Dispose();
+                }
             }
         }
 
@@ -760,6 +776,14 @@ namespace everyWhereDatabase
             catch (Exception ex)
             {
                 AjouteDebugSQL("CreateTestTable error=" + ex.Message);
+            }
+            finally
+            {
+                if (SqlConnexion != null)
+                {
+                    if (((DbConnection)SqlConnexion).State == ConnectionState.Open) { ((DbConnection)SqlConnexion).Close(); }
+                    ((DbConnection)SqlConnexion).Dispose();
+                }
             }
         }
         /// <summary>
