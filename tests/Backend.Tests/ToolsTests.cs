@@ -23,6 +23,15 @@ namespace Backend.Tests
             Assert.Equal((30, "Accueil", 3), (d.lp[0].myTemps, d.lp[0].nomPage, d.lp[0].condJ));
             Assert.Equal((45, "Menu"), (d.lp[1].myTemps, d.lp[1].nomPage));
 
+            // The file's last line, a number or a text, may lack its newline.
+            foreach (string page in new[] { "$VA14,Menu\n$PTEM,45", "$PTEM,45\n$VA14,Menu" })
+            {
+                File.WriteAllText(file, Block("EMIS", "$NPAG,1\n") + Block("PAGE", page));
+                d = BraraLinCode.chargeEmission(file, ref error);
+                Assert.Equal("", error);
+                Assert.Equal((45, "Menu"), (Assert.Single(d.lp).myTemps, d.lp[0].nomPage));
+            }
+
             d = BraraLinCode.chargeEmission(Path.Combine(Path.GetTempPath(), "absent", "none.emi"), ref error);
             Assert.NotEqual("", error);
             Assert.Empty(d.lp);

@@ -156,7 +156,7 @@ public static class BraraLinCode
             initial_pos = pos;
             try
             {
-                while ((res[pos] != '\n') && (pos < len))
+                while ((pos < len) && (res[pos] != '\n'))
                 {
                     pos = pos + 1;
                 }
@@ -191,7 +191,7 @@ public static class BraraLinCode
 
             result = "";
             initial_pos = pos;
-            while ((res[pos] != '\n') && (pos < len))
+            while ((pos < len) && (res[pos] != '\n'))
             {
                 pos = pos + 1;
             }
@@ -211,7 +211,7 @@ public static class BraraLinCode
         /////////////////
         private static void sauteCommande(ref string res, ref int pos, int len)
         {
-            while((res[pos] != '\n') && (pos< len))
+            while((pos< len) && (res[pos] != '\n'))
             {
                 pos = pos + 1;
             }
