@@ -40,7 +40,16 @@ namespace System.Data.SqlClient
         public override int ExecuteNonQuery()
         {
             inner.CommandText = Checked();
-            return inner.ExecuteNonQuery();
+            try
+            {
+                return inner.ExecuteNonQuery();
+            }
+            // Under SET XACT_ABORT ON a failing statement also rolls back the open transaction.
+            catch (SqliteException) when (Regex.IsMatch(CommandText, @"\bSET\s+XACT_ABORT\s+ON\b", I) && SQLitePCL.raw.sqlite3_get_autocommit(connection.inner.Handle) == 0)
+            {
+                new SqliteCommand("ROLLBACK", connection.inner).ExecuteNonQuery();
+                throw;
+            }
         }
 
         // SQL Server gives Int32 for COUNT; SQLite gives Int64.
@@ -89,6 +98,9 @@ namespace System.Data.SqlClient
             if (Regex.IsMatch(Regex.Replace(sql, "'[^']*'", "''"), @"\b(PROCEDURE|EXEC|CURSOR|DECLARE|IDENTITY_INSERT|OBJECT_ID)\b|\bSELECT\s+\*\s+INTO\b", I))
                 throw new NotSupportedException("The SQLite stand-in for SQL Server does not run T-SQL procedures, cursors, DECLARE, OBJECT_ID, SELECT INTO or IDENTITY_INSERT.");
 
+            // SQLite always ends a batch at its first failing statement, as SET XACT_ABORT ON asks;
+            // ExecuteNonQuery rolls back.
+            sql = Regex.Replace(sql, @"\bSET\s+XACT_ABORT\s+ON\s*;", "", I);
             sql = Regex.Replace(sql, @"(\[\w+\]\.)?\[dbo\]\.|\b\w+\.dbo\.", "", I);
             sql = Regex.Replace(sql, @"(?<![\w'])N'", "'");
             if (Regex.IsMatch(sql, @"\b(CREATE|ALTER)\s+TABLE\b", I))

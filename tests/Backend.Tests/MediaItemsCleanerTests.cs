@@ -51,5 +51,19 @@ namespace Backend.Tests
             Assert.Equal(new[] { (1, 0), (3, 1), (4, 1), (5, 1), (6, 0), (8, 0) }, rows);
             Assert.Empty(cleaner.FindDuplicateRoots());
         }
+
+        [Fact]
+        public void CleanupWithAFailingStatementChangesNothing()
+        {
+            var db = TestDb.Create();
+            // Duplicate root 2 merges into root 1; then root 9's child 'c' cannot join root 1, which has a 'c' already.
+            TestDb.Scalar(db, "CREATE UNIQUE INDEX IX_MediaItems_LevelName ON MediaItems(level, name)");
+            TestDb.Scalar(db, "INSERT INTO MediaItems (compteur, type, level, name) VALUES (1,1,0,'a'),(2,1,0,'b'),(3,1,1,'c'),(4,1,2,'x'),(9,1,0,'i'),(10,1,9,'c')");
+            var cleaner = new MediaItemsCleaner(db.myConnectionString);
+
+            Assert.False(cleaner.ExecuteCleanup());
+            Assert.Equal(6, (int)TestDb.Scalar(db, "SELECT COUNT(*) FROM MediaItems"));
+            Assert.Equal(2, (int)TestDb.Scalar(db, "SELECT level FROM MediaItems WHERE compteur = 4"));
+        }
     }
 }

@@ -179,8 +179,10 @@ namespace QuaviZo.sources
             var script = new StringBuilder();
             script.AppendLine("-- Script de nettoyage des racines dupliquées");
             script.AppendLine("-- ATTENTION: Sauvegardez votre base de données avant d'exécuter ce script");
-            // The whole cleanup sits in one transaction, so either every move and deletion applies
-            // or none does, as long as the script runs as a single batch.
+            // The whole cleanup sits in one transaction, and XACT_ABORT rolls it back and ends the
+            // batch at the first failing statement, so either every move and deletion applies or
+            // none does.
+            script.AppendLine("SET XACT_ABORT ON;");
             script.AppendLine("BEGIN TRANSACTION;");
             script.AppendLine();
             
