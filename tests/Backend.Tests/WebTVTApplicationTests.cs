@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using devextreme_chunkUploadingCore.Controllers;
 using Xunit;
 
@@ -43,6 +46,23 @@ namespace Backend.Tests
             var groups = Init("<debugSynchro>A,3,7¤B,3</debugSynchro>").syncMaster.syncl;
             Assert.Equal("A", Assert.Single(groups).name);
             Assert.Equal(new[] { 3, 7 }, groups[0].sol.Select(s => s.ids));
+        }
+
+        [Fact]
+        public void InstanceIsSharedOnlyOnceInitialised()
+        {
+            // The log is a fifo, so Init waits on its first line until the fifo is opened.
+            string fifo = Path.Combine(dir, "log" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+            Process.Start("mkfifo", fifo).WaitForExit();
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "configNv.xml"), $"<configNv><TVToolsPath>{dir}</TVToolsPath><logfile>{dir}/log</logfile></configNv>");
+            var instance = typeof(TVTApplication).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic);
+            var loaded = new bool[2];
+            var callers = new[] { 0, 1 }.Select(i => new Thread(() => loaded[i] = ((TVTApplication)instance.GetValue(null)).loaded)).ToArray();
+            foreach (var caller in callers) caller.Start();
+            Thread.Sleep(2500);   // the second caller waits a second before it looks again
+            using (new FileStream(fifo, FileMode.Open, FileAccess.ReadWrite))
+                foreach (var caller in callers) caller.Join();
+            Assert.Equal(new[] { true, true }, loaded);
         }
 
         [Fact]

@@ -76,11 +76,11 @@ namespace devextreme_chunkUploadingCore.Controllers
                         {
                             if (_Instance == null)
                             {
-                                _Instance = new TVTApplication();
-                                // Init runs inside the lock before the field is read again, but
-                                // _Instance is assigned before Init finishes, so a caller that
-                                // skips the lock can see an instance whose loaded is still false.
-                                _Instance.Init();
+                                // _Instance is assigned only once Init has finished, so a caller
+                                // that skips the lock never sees a half-initialised instance.
+                                TVTApplication instance = new TVTApplication();
+                                instance.Init();
+                                _Instance = instance;
                             }
                         }
                     }
